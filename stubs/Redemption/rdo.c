@@ -15,19 +15,17 @@ void *mono_class_get_method_from_name(void *klass, const char *name, int param_c
 void *mono_runtime_invoke(void *method, void *obj, void **params, void **exc);
 void *mono_object_unbox(void *obj);
 
-/* UTF-16 path to UTF-8, with '\' as '/'; RTLD_NODELETE keeps the class factory valid after FreeLibrary. */
+/* The UTF-16 path as UTF-8, with '\' as '/'; RTLD_NODELETE keeps the class factory valid after FreeLibrary. */
 void *LoadLibraryW(const uint16_t *path)
 {
     char utf8[4096], *p = utf8;
     for (; *path && p < utf8 + sizeof utf8 - 5; path++) {
-        uint32_t c = *path;
-        if (c >= 0xD800 && c < 0xDC00 && path[1] >= 0xDC00 && path[1] < 0xE000)
-            c = 0x10000 + ((c - 0xD800) << 10) + (*++path - 0xDC00);
-        if (c == '\\') *p++ = '/';
-        else if (c < 0x80) *p++ = c;
-        else if (c < 0x800) { *p++ = 0xC0 | c >> 6; *p++ = 0x80 | (c & 0x3F); }
-        else if (c < 0x10000) { *p++ = 0xE0 | c >> 12; *p++ = 0x80 | (c >> 6 & 0x3F); *p++ = 0x80 | (c & 0x3F); }
-        else { *p++ = 0xF0 | c >> 18; *p++ = 0x80 | (c >> 12 & 0x3F); *p++ = 0x80 | (c >> 6 & 0x3F); *p++ = 0x80 | (c & 0x3F); }
+        uint32_t c = *path == '\\' ? '/' : *path;
+        if (c >> 10 == 0x36 && path[1] >> 10 == 0x37)
+            c = 0x10000 + ((c & 0x3FF) << 10) + (*++path & 0x3FF);
+        int n = c < 0x80 ? 0 : c < 0x800 ? 1 : c < 0x10000 ? 2 : 3;
+        *p++ = n ? 0xFF00 >> (n + 1) | c >> 6 * n : c;
+        while (n--) *p++ = 0x80 | (c >> 6 * n & 0x3F);
     }
     *p = 0;
     return dlopen(utf8, RTLD_NOW | RTLD_NODELETE);
@@ -39,13 +37,10 @@ int FreeLibrary(void *module) { return dlclose(module) == 0; }
 
 typedef struct Factory { void **vtable; } Factory;
 
-/* IUnknown {00000000-...-C000-000000000046} and IClassFactory {00000001-...} share all but the first four bytes. */
+/* IUnknown {00000000-0000-0000-C000-000000000046} and IClassFactory {00000001-...} alone. */
 static int QueryInterface(Factory *self, const uint8_t *iid, void **ppv)
 {
-    static const uint8_t tail[12] = { 0, 0, 0, 0, 0xC0, 0, 0, 0, 0, 0, 0, 0x46 };
-    uint32_t first;
-    memcpy(&first, iid, 4);
-    *ppv = (first <= 1 && memcmp(iid + 4, tail, 12) == 0) ? self : NULL;
+    *ppv = iid[0] <= 1 && !memcmp(iid + 1, "\0\0\0\0\0\0\0\xC0\0\0\0\0\0\0\x46", 15) ? self : NULL;
     return *ppv ? 0 : (int)0x80004002; /* E_NOINTERFACE */
 }
 

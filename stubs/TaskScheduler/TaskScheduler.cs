@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace TaskScheduler
@@ -49,7 +50,7 @@ namespace TaskScheduler
     {
         internal static string FileOf(string name)
         {
-            return Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TaskScheduler"), name + ".job");
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TaskScheduler", name + ".job");
         }
 
         public Task NewTask(string name) { return new Task(name); }
@@ -64,16 +65,11 @@ namespace TaskScheduler
         public IEnumerator GetEnumerator()
         {
             string Folder = Path.GetDirectoryName(FileOf(""));
-            if (!Directory.Exists(Folder))
-                yield break;
-            foreach (string File in Directory.GetFiles(Folder, "*.job"))
-            {
-                Task Task = new Task(Path.GetFileNameWithoutExtension(File));
-                foreach (string Line in System.IO.File.ReadAllLines(File))
-                    if (Line.StartsWith("ApplicationName="))
-                        Task.ApplicationName = Line.Substring("ApplicationName=".Length);
-                yield return Task;
-            }
+            foreach (string File in Directory.Exists(Folder) ? Directory.GetFiles(Folder, "*.job") : new string[0])
+                yield return new Task(Path.GetFileNameWithoutExtension(File))
+                {
+                    ApplicationName = System.IO.File.ReadAllLines(File).First(l => l.StartsWith("ApplicationName=")).Substring(16)
+                };
         }
     }
 
@@ -97,7 +93,7 @@ namespace TaskScheduler
             List<string> Lines = new List<string>();
             foreach (FieldInfo Field in GetType().GetFields())
                 Lines.Add(Field.Name + "=" + Field.GetValue(this));
-            Directory.CreateDirectory(Path.GetDirectoryName(ScheduledTasks.FileOf(Name)));
+            Directory.CreateDirectory(Path.GetDirectoryName(ScheduledTasks.FileOf("")));
             File.WriteAllLines(ScheduledTasks.FileOf(Name), Lines);
         }
 
