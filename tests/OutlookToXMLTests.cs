@@ -31,7 +31,7 @@ public class OutlookToXMLTests
     {
         ProcessStartInfo Info = new ProcessStartInfo("mono", Path.Combine(Bin, "OutlookToXML.exe") + " " + string.Join(" ", args)) { UseShellExecute = false, RedirectStandardOutput = true };
         Info.EnvironmentVariables["RDO_STORE"] = Path.Combine(Root, "store.xml");
-        Info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Root, "cfg");
+        Info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Root, "App Data");
         Info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Root, "log");
         using (Process Process = Process.Start(Info))
         {
@@ -83,10 +83,10 @@ public class OutlookToXMLTests
     [Fact]
     public void WithFtpXmlFTPTransferIsStartedOrTheFailureLogged()
     {
-        Directory.CreateDirectory(Path.Combine(Root, "cfg", "OLOnline"));
-        File.WriteAllText(Path.Combine(Root, "cfg", "OLOnline", "ftp.xml"), "<ftp/>");
+        Directory.CreateDirectory(Path.Combine(Root, "App Data", "OLOnline"));
+        File.WriteAllText(Path.Combine(Root, "App Data", "OLOnline", "ftp.xml"), "<ftp/>");
 
-        Assert.Contains("FTPTransfer: " + Path.Combine(Root, "cfg") + "/", Run(Dir));
+        Assert.Contains("FTPTransfer: " + Path.Combine(Root, "App Data") + "/", Run(Dir));
 
         File.Move(Path.Combine(Bin, "FTPTransfer.exe"), Path.Combine(Bin, "FTPTransfer.away"));
         try { Run(Dir); }
@@ -103,6 +103,12 @@ public class OutlookToXMLTests
 
         Assert.Contains("Der Ordner Aufgaben konnte nicht geöffnet werden", EventLog());
         Assert.Contains("Der Ordner Notizen enthält weder Kontakte noch Termine", EventLog());
+        Assert.True(File.Exists(Path.Combine(Dir, "1.vcs")));
+
+        File.Delete(Path.Combine(Dir, "1.vcs"));
+        Directory.Delete(Path.Combine(Root, "log"), true);
+        File.WriteAllText(Path.Combine(Root, "log"), ""); // ein Ereignisprotokoll ohne Schreibrecht
+        Run(Dir);
         Assert.True(File.Exists(Path.Combine(Dir, "1.vcs")));
     }
 

@@ -51,11 +51,13 @@ namespace CreateOLOnlineTask
                     {
                         try
                         {
-                            // A failed delete is ignored and the tool exits without a message.
+                            // A failed delete is shown in a message box, the task then stays.
                             scheduler.Tasks.Delete("OLOnline");
                         }
-                        catch
-                        { }
+                        catch (Exception ex)
+                        {
+                            MessageBox.Show(ex.Message, "OLOnline - Fehler beim Löschen des Tasks");
+                        }
                     }
                     return;
                 }

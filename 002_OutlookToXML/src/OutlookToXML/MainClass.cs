@@ -52,12 +52,18 @@ namespace OutlookToXML
 
             OutlookToXMLForm MainForm = new OutlookToXMLForm();
 
-            // Creating an event source needs administrative rights. This call runs outside any
-            // try, so a failure here ends Main unhandled.
-            if (!EventLog.SourceExists("OutlookToXML"))
+            // Creating an event source needs administrative rights. Without them the export still
+            // runs, and errors are only shown in the balloon.
+            try
             {
-                EventLog.CreateEventSource("OutlookToXML", "Application");
-            } // if
+                if (!EventLog.SourceExists("OutlookToXML"))
+                {
+                    EventLog.CreateEventSource("OutlookToXML", "Application");
+                } // if
+            }
+            catch
+            {
+            } // try
 
             EventLog1 = new EventLog();
             EventLog1.Source = "OutlookToXML";
@@ -108,7 +114,8 @@ namespace OutlookToXML
                 {
                     ProcessStartInfo Info = new ProcessStartInfo();
                     Info.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "FTPTransfer.exe";
-                    Info.Arguments = MainForm.GetUserPath();
+                    // in Anführungszeichen wegen Leerzeichen; ein \ am Ende wird verdoppelt, sonst maskiert es das "
+                    Info.Arguments = "\"" + MainForm.GetUserPath() + (MainForm.GetUserPath().EndsWith(@"\") ? @"\" : "") + "\"";
                     try
                     {
                         Process.Start(Info);
@@ -142,7 +149,13 @@ namespace OutlookToXML
             NotifyIcon Showfehler = new NotifyIcon();
             Showfehler.ShowBalloon(1, "OutlookToXML", e.Message, 10000);
             // EventLog1 is set in Main, so Error must not be called before that point.
-            EventLog1.WriteEntry(e.Message + "StackTrace:" + e.StackTrace);
+            try
+            {
+                EventLog1.WriteEntry(e.Message + "StackTrace:" + e.StackTrace);
+            }
+            catch
+            {
+            } // try
             // Blocks the calling thread for five seconds, so the notice can be seen before the
             // caller goes on or the process ends.
             System.Threading.Thread.Sleep(5000);
@@ -155,7 +168,13 @@ namespace OutlookToXML
         {
             NotifyIcon Showfehler = new NotifyIcon();
             Showfehler.ShowBalloon(1, "OutlookToXML", msg, 10000);
-            EventLog1.WriteEntry(msg);
+            try
+            {
+                EventLog1.WriteEntry(msg);
+            }
+            catch
+            {
+            } // try
             System.Threading.Thread.Sleep(5000);
         } // Error
 
