@@ -21,14 +21,14 @@ namespace CreateOLOnlineTask
             try
             {
                 // See if the task already exists. 
-                foreach (TaskScheduler.Task tasks in scheduler.Tasks)
+                foreach (TaskScheduler.Task task in scheduler.Tasks)
                 {
-                    System.Console.WriteLine(tasks.ToString());
+                    System.Console.WriteLine(task.ToString());
                     // The name match is exact and stops at the first hit, so later tasks are not
                     // listed.
-                    if (tasks.Name == "OLOnline")
+                    if (task.Name == "OLOnline")
                     {
-                        StartTask = tasks;
+                        StartTask = task;
                         taskExist = true;
                         break;
                     }
