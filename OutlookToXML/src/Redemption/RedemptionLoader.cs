@@ -1,5 +1,4 @@
 using System;
-using Redemption;
 
 namespace Redemption
 {
@@ -173,7 +172,7 @@ namespace Redemption
   }
 
   /// <summary>
-  ///   The error thrown by the <see cref="T:RedemptionLoader" /> if
+  ///   The error thrown by the <see cref="RedemptionLoader"/> if
   ///   Redemption doesn't correctly initialise for some reason.
   ///   
   ///   <para>Normally this exception is caused by the dll being
